@@ -13,7 +13,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Threading;
 using KnowSEnsor.Sensors;
-using KnowSEnsor.Sensors.CalendarSensor;
 using System.Reflection;
 using KnowSEnsor.Settings;
 using KnowSEnsor.REST.DataObjects;
@@ -305,11 +304,13 @@ namespace KnowSEnsor
             this.trayProjects.MenuItems.Add("-");
 
             this.trayMenu.MenuItems.Add(trayOpenApp);
+            this.trayMenu.MenuItems.Add(this.trayShowSensor);
             this.trayProjects.Enabled = true;
             this.trayMenu.MenuItems.Add(this.trayProjects);
 
             this.trayMenu.MenuItems.Add(this.trayOpenObservations);
             this.trayMenu.MenuItems.Add(this.trayPrivateMode);
+            this.trayMenu.MenuItems.Add(this.trayScreenshots);
             this.trayMenu.MenuItems.Add(this.traySettings);
 
             this.trayMenu.MenuItems.Add(this.trayExit);
