@@ -15,8 +15,6 @@ namespace KnowSEnsor.Sensors
     /// </summary>
     public class SensorController
     {
-        private Logger logger = new Logger(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name);
-
         private List<ISensor> sensorList = new List<ISensor>();
         private FocusSensor focusSensor;
         private SQLClient sqlClient;

@@ -37,10 +37,8 @@ namespace KnowSEnsor.REST.DataObjects
         /// the client sent escaped.
         /// </summary>
         public ProjectData(Hashtable json, bool unescape)
+            : this((String)json["id"], (String)json["name"], (String)json["color"])
         {
-            this.id = (String)json["id"];
-            this.name = (String)json["name"];
-            this.color = (String)json["color"];
             if (unescape)
             {
                 this.name = Uri.UnescapeDataString(this.name);
