@@ -149,6 +149,7 @@ namespace KnowSEnsor
         protected bool ChangeSensorScreenshots(bool enable)
         {
             this._sensorController.enableScreenshots(enable);
+            this.trayScreenshots.Text = enable ? "Disable Screenshots" : "Enable Screenshots";
             return true;
         }
 

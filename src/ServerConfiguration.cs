@@ -357,6 +357,7 @@ namespace KnowSEnsor
                     using (TextReader reader = new StreamReader(responseStream))
                     {
                         var responseText = reader.ReadToEnd();
+                        this.currentActivity = null;
                         if (updateData) {
                             fetchProjectAndActivity();
                         }

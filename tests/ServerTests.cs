@@ -65,6 +65,8 @@ namespace KnowSensor.Tests
             // As the new-project and start-recording dialogs do: stop what records, then start.
             Assert.True(conf.CreateProjectAndStartrecording("Thesis Writing", "#0E0EFF", "Reading papers", ""));
             Assert.True(conf.StopRecordingCurrentActivity(false));
+            // A second stop before any refetch finds nothing recording, as after a refused name.
+            Assert.True(conf.StopRecordingCurrentActivity(false));
             Assert.True(conf.CreateProjectAndStartrecording("Teaching", "#FF0000", "Grading", ""));
             Assert.Equal("Teaching", recording.project);
 
