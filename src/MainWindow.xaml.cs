@@ -76,10 +76,13 @@ namespace KnowSEnsor
             // Only stops a server this app started itself; an external server keeps running.
             if (_sensorController.getServerAutostart()) //only stop server if it was started by sensor
             {
-                this.StopServer();
                 // Blocks until the server reports offline, so the process does not end while the
-                // server is still shutting down.
-                this.checkServerDown();
+                // server is still shutting down; without the shutdown sent (e.g. "/log") it
+                // does not wait.
+                if (this.StopServer())
+                {
+                    this.checkServerDown();
+                }
             }
 
             trayIcon.Dispose();
@@ -177,7 +180,7 @@ namespace KnowSEnsor
             String serverUrl = _sensorController.getServerDetails();
             logger.log("User starts " + application_name + " using " + serverUrl);
 
-            if (osver.Major >= 6 && osver.Minor >= 2) //if Windows 8
+            if (osver >= new Version(6, 2)) //if Windows 8 or later
             {
                 Process.Start("explorer.exe", "\"" + serverUrl + "\"");
             }
@@ -196,7 +199,7 @@ namespace KnowSEnsor
             String serverUrl = _sensorController.getServerObservationsTabUrl();
             logger.log("User starts " + application_name + " using " + serverUrl);
 
-            if (osver.Major >= 6 && osver.Minor >= 2) //if Windows 8
+            if (osver >= new Version(6, 2)) //if Windows 8 or later
             {
                 Process.Start("explorer.exe", "\"" + serverUrl + "\"");
             }
@@ -406,7 +409,7 @@ namespace KnowSEnsor
             String serverUrl = _sensorController.getServerDetails();
             logger.log("User starts " + application_name + " by doubleclick on icon using " + serverUrl);
 
-            if (osver.Major >= 6 && osver.Minor >= 2) //if Windows 8
+            if (osver >= new Version(6, 2)) //if Windows 8 or later
             {
                 Process.Start("explorer.exe", "\"" + serverUrl + "\"");
             }
@@ -466,6 +469,11 @@ namespace KnowSEnsor
             DetailGrid.Children.Clear();
             // ListView derives from ListBox, so this cast holds for sensorListBox.
             ISensor sensor = (ISensor)((System.Windows.Controls.ListBox)sender).SelectedItem;
+            // With the row deselected there is no sensor, and the detail panel stays empty.
+            if (sensor == null)
+            {
+                return;
+            }
             // The previous detail control was removed above, so only one sensor's control is ever
             // shown.
             System.Windows.Controls.UserControl userControl = sensor.GetDetailControl();
@@ -528,6 +536,7 @@ namespace KnowSEnsor
                 // "java -version" prints to stderr. ReadToEnd waits until the process closes the
                 // stream, so the check blocks until java returns.
                 string javaversion = myProcess.StandardError.ReadToEnd();
+                myProcess.Dispose();
                 logger.log("Native java check: version " + javaversion);
                 return true;
             }
@@ -551,6 +560,7 @@ namespace KnowSEnsor
                 myProcess2.StartInfo = psi2;
                 myProcess2.Start();
                 string javaversion = myProcess2.StandardError.ReadToEnd();
+                myProcess2.Dispose();
                 logger.log("Extended java check: version " + javaversion);
                 return true;
             }
@@ -628,7 +638,7 @@ namespace KnowSEnsor
                 {
                     //Java extended 
                     serverProcess.StartInfo.FileName = "\"" + serverdir + "pax-run-path.bat\"";
-                    System.IO.TextWriter writer = new System.IO.StreamWriter(serverProcess.StartInfo.FileName);
+                    System.IO.TextWriter writer = new System.IO.StreamWriter(serverdir + "pax-run-path.bat");
                     writer.WriteLine("@echo off");
                     writer.WriteLine("SETLOCAL");
 	                writer.WriteLine("set _SCRIPTS_=%~dp0");
@@ -680,8 +690,8 @@ namespace KnowSEnsor
 
         }
 
-        //tell the server to shut down
-        private void StopServer()
+        //tell the server to shut down; true when the commands were sent
+        private bool StopServer()
         {
             //server kann mit shutdown-exit-Befehl heruntergefahren werden, wenn pax-run.bat mit redirectstandardinput = true aufgerufen wird.
             if (serverProcess != null && serverProcess.StartInfo.RedirectStandardInput)
@@ -693,12 +703,14 @@ namespace KnowSEnsor
                     serverProcess.StandardInput.WriteLine("shutdown");
                     serverProcess.StandardInput.WriteLine("exit");
                     serverProcess.StandardInput.Close();
+                    return true;
                 }
                 catch (Exception e)
                 {
                     logger.log(e);
                 }
             }
+            return false;
         }
 
         // Check if server responds

@@ -42,19 +42,17 @@ namespace KnowSEnsor
 
         public void ReadAllEntries()
         {
-            SQLiteCommand cmd = new SQLiteCommand(connection);
-
-            cmd = new SQLiteCommand(connection);
-
-            cmd.CommandText = "SELECT * FROM " + tableName + "  ORDER BY id DESC";
-            SQLiteDataReader reader = cmd.ExecuteReader();
-
-            while (reader.Read())
+            using (SQLiteCommand cmd = new SQLiteCommand(connection))
             {
-                logger.log("Reading SQLite Entries" + reader[0].ToString() + ":" + reader[1].ToString());
+                cmd.CommandText = "SELECT * FROM " + tableName + "  ORDER BY id DESC";
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        logger.log("Reading SQLite Entries" + reader[0].ToString() + ":" + reader[1].ToString());
+                    }
+                }
             }
-            reader.Close();
-            reader.Dispose();
         }
 
         /// <summary>

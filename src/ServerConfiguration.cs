@@ -103,8 +103,7 @@ namespace KnowSEnsor
         }
 
         /// <summary>
-        /// Rebuilds the projects table from the server. Returns false and logs on any failure;
-        /// other exceptions than connect failures are silently dropped for WebException.
+        /// Rebuilds the projects table from the server. Returns false and logs on any failure.
         /// </summary>
         private bool fetchProjects()
         {
@@ -118,18 +117,20 @@ namespace KnowSEnsor
                 using (Stream responseStream = httpResponse.GetResponseStream())
                 using (TextReader reader = new StreamReader(responseStream))
                 {
-                    // Cleared before decoding, so a malformed response or a failure part-way
-                    // through leaves the table empty or partial.
-                    projects.Clear();
+                    // Filled into a new table that replaces the old one only when complete, so a
+                    // malformed response or a failure part-way through keeps the known projects,
+                    // and readers on other threads never see the table change under them.
+                    Hashtable fetchedProjects = new Hashtable();
                     var responseText = reader.ReadToEnd();
                     ArrayList arrayList = (ArrayList)JSON.JsonDecode(responseText);
                     foreach (dynamic jsonObject in arrayList)
                     {
                         ProjectData projectData = new ProjectData(jsonObject);
                         // Hashtable.Add throws on a duplicate id; that lands in the generic catch
-                        // with the table only partly filled.
-                        projects.Add(projectData.id, projectData);
+                        // with the old table kept.
+                        fetchedProjects.Add(projectData.id, projectData);
                     }
+                    projects = fetchedProjects;
                     logger.log("Projects updated!");
                     return true;
                 }
@@ -140,6 +141,11 @@ namespace KnowSEnsor
                 {
                     logger.log("KnowServer not available");
                 }
+                else
+                {
+                    logger.log(wex);
+                }
+                wex.Response?.Close();
             }
             catch (Exception ex)
             {
@@ -184,6 +190,11 @@ namespace KnowSEnsor
                 {
                     logger.log("KnowServer not available");
                 }
+                else
+                {
+                    logger.log(wex);
+                }
+                wex.Response?.Close();
             }
             catch (Exception ex)
             {
@@ -237,6 +248,11 @@ namespace KnowSEnsor
                 {
                     logger.log("KnowServer not available");
                 }
+                else
+                {
+                    logger.log(wex);
+                }
+                wex.Response?.Close();
             }
             catch (Exception ex)
             {
@@ -314,6 +330,11 @@ namespace KnowSEnsor
                 {
                     logger.log("KnowServer not available");
                 }
+                else
+                {
+                    logger.log(wex);
+                }
+                wex.Response?.Close();
             }
             catch (Exception ex)
             {
@@ -337,9 +358,10 @@ namespace KnowSEnsor
                     httpWebRequest.Method = "PUT";
 
                     // The activity's project field holds a name here and is swapped for the id
-                    // before the PUT. If no fetched project has that name, localProjectData is
-                    // null and the NullReferenceException goes to the generic catch.
-                    ProjectData localProjectData = GetProjectByName(currentActivity.project);
+                    // before the PUT; after a failed stop or a start without refetch it already
+                    // holds the id. If no fetched project has that name or id, localProjectData
+                    // is null and the NullReferenceException goes to the generic catch.
+                    ProjectData localProjectData = GetProjectByName(currentActivity.project) ?? (ProjectData)projects[currentActivity.project];
                     currentActivity.project = localProjectData.id;
                     // Fields are changed on currentActivity itself, so they stay changed even if
                     // the request then fails.
@@ -371,6 +393,11 @@ namespace KnowSEnsor
                     {
                         logger.log("KnowServer not available");
                     }
+                    else
+                    {
+                        logger.log(wex);
+                    }
+                    wex.Response?.Close();
                 }
                 catch (Exception ex)
                 {

@@ -78,6 +78,12 @@ namespace KnowSensor.Tests
             Assert.True(conf.StopRecordingCurrentActivity());
             Assert.Null(recording);
             Assert.Equal(2, projects.Count);
+
+            // The tray and the dialogs read Projects while the timer refetches it on another thread.
+            foreach (DictionaryEntry entry in conf.Projects)
+            {
+                Assert.True(conf.StartRecording((ProjectData)entry.Value, "Reviewing", ""));
+            }
         }
 
         [Fact]

@@ -52,16 +52,17 @@ namespace KnowSEnsor.Settings
 
         /// <summary>
         /// Synchronized locks on this instance, so Save and Load never interleave. FileMode.Create
-        /// truncates any old file. An exception during writing leaves the stream unclosed and the
-        /// file possibly partial.
+        /// truncates any old file. An exception during writing closes the stream but may leave the
+        /// file partial.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Save()
         {
-            Stream stream = File.Open(configFile, FileMode.Create);
-            DataContractSerializer serializer = new DataContractSerializer(typeof(ClientSettings));
-            serializer.WriteObject(stream, settings);
-            stream.Close();
+            using (Stream stream = File.Open(configFile, FileMode.Create))
+            {
+                DataContractSerializer serializer = new DataContractSerializer(typeof(ClientSettings));
+                serializer.WriteObject(stream, settings);
+            }
             return true;
         }
 

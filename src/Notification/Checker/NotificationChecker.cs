@@ -50,19 +50,28 @@ namespace KnowSEnsor.Notification.Checker
         /// </summary>
         void reminderTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {   
-            // We still have to show some notifications, so show one of them
-            if (this.laterNotifications.Count > 0)
+            // The list is shared with the polling thread and with other ticks, so a prompt is
+            // taken from it under the lock and shown outside it.
+            NotificationData notification = null;
+            lock (this.laterNotifications)
             {
-                NotificationData notification = this.laterNotifications.ElementAt(0);
-                this.laterNotifications.RemoveAt(0);
-
-                // Disable the timer if we don't have any more notifications to show.
-                if (this.laterNotifications.Count == 0)
+                // We still have to show some notifications, so show one of them
+                if (this.laterNotifications.Count > 0)
                 {
-                    // Stopped before showing because the message box blocks. Choosing Later again
-                    // adds the prompt back and restarts the timer.
-                    this.reminderTimer.Stop();
+                    notification = this.laterNotifications.ElementAt(0);
+                    this.laterNotifications.RemoveAt(0);
+
+                    // Disable the timer if we don't have any more notifications to show.
+                    if (this.laterNotifications.Count == 0)
+                    {
+                        // Stopped before showing because the message box blocks. Choosing Later again
+                        // adds the prompt back and restarts the timer.
+                        this.reminderTimer.Stop();
+                    }
                 }
+            }
+            if (notification != null)
+            {
                 this.ShowNotification(notification);
             }
             
@@ -167,6 +176,11 @@ namespace KnowSEnsor.Notification.Checker
                 {
                     logger.log("KnowServer not available");
                 }
+                else
+                {
+                    logger.log(e);
+                }
+                e.Response?.Close();
             }
             catch (Exception e) { logger.log(e); }
 
@@ -208,7 +222,10 @@ namespace KnowSEnsor.Notification.Checker
             {
                 // Deferred prompts queue in arrival order and the timer shows one per 30 minute
                 // interval.
-                this.laterNotifications.Add(notification);
+                lock (this.laterNotifications)
+                {
+                    this.laterNotifications.Add(notification);
+                }
                 this.reminderTimer.Enabled = true;
                 this.reminderTimer.Start();
             }
@@ -226,7 +243,7 @@ namespace KnowSEnsor.Notification.Checker
 
             // Where this version test passes, the URL goes to explorer.exe in quotes so it stays
             // one argument. Otherwise it goes straight to the shell.
-            if ((osver.Major >= 6)&&(osver.Minor >= 2))
+            if (osver >= new Version(6, 2))
             {
                 Process.Start("explorer.exe", "\""+serverDetailsUrl+"\"");
             }
@@ -240,7 +257,7 @@ namespace KnowSEnsor.Notification.Checker
         {
             String diaryUrl = this.sensorController.getServerObservationsTabUrl();
 
-            if ((osver.Major >= 6) && (osver.Minor >= 2))
+            if (osver >= new Version(6, 2))
             {
                 Process.Start("explorer.exe", "\"" + diaryUrl + "\"");
             }

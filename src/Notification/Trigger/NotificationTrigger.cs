@@ -65,6 +65,7 @@ namespace KnowSEnsor.Notification.Trigger
                 {
                     logger.log(e);
                 }
+                e.Response?.Close();
             }
             catch (Exception e) { logger.log(e); }
 
