@@ -124,8 +124,10 @@ namespace KnowSEnsor.Sensors
                     serverStatus = "Online";
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // An error answer holds its connection until it is closed.
+                (ex as WebException)?.Response?.Close();
                 serverStatus = "Offline";
             }
         }
