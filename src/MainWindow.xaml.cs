@@ -551,16 +551,16 @@ namespace KnowSEnsor
         {
             try
             {
-                ProcessStartInfo psi2 = new ProcessStartInfo(javaRegistry + "java", "-version ");
-                psi2.RedirectStandardOutput = true;
-                psi2.RedirectStandardError = true;
-                psi2.UseShellExecute = false;
-                psi2.CreateNoWindow = true;
-                Process myProcess2 = new Process();
-                myProcess2.StartInfo = psi2;
-                myProcess2.Start();
-                string javaversion = myProcess2.StandardError.ReadToEnd();
-                myProcess2.Dispose();
+                ProcessStartInfo psi = new ProcessStartInfo(javaRegistry + "java", "-version ");
+                psi.RedirectStandardOutput = true;
+                psi.RedirectStandardError = true;
+                psi.UseShellExecute = false;
+                psi.CreateNoWindow = true;
+                Process myProcess = new Process();
+                myProcess.StartInfo = psi;
+                myProcess.Start();
+                string javaversion = myProcess.StandardError.ReadToEnd();
+                myProcess.Dispose();
                 logger.log("Extended java check: version " + javaversion);
                 return true;
             }

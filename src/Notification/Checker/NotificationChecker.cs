@@ -102,11 +102,11 @@ namespace KnowSEnsor.Notification.Checker
                 if (ClientSettingsManager.Instance.Settings.EnableNotifications)
                 {
                     //  Now check if we are in the interval for notifications
-                    DateTime time1 = DateTime.Now;
+                    DateTime now = DateTime.Now;
                     // The date is dropped so the time of day compares with the TimeSpan settings;
                     // both ends of the range are inclusive.
                     TimeSpan currentTime =
-                        new TimeSpan(time1.Hour, time1.Minute, time1.Second);
+                        new TimeSpan(now.Hour, now.Minute, now.Second);
 
                     if (currentTime >= ClientSettingsManager.Instance.Settings.NotificationTimeFrom
                         && currentTime <= ClientSettingsManager.Instance.Settings.NotificationTimeTo)
@@ -214,7 +214,7 @@ namespace KnowSEnsor.Notification.Checker
                 }
                 else if (notification.action == "record_project")
                 {
-                    this.RecodProject();
+                    this.RecordProject();
                 }
             }
             // ASK LATER
@@ -270,7 +270,7 @@ namespace KnowSEnsor.Notification.Checker
         /// <summary>
         /// Only shows the dialog and returns once it is closed.
         /// </summary>
-        private void RecodProject()
+        private void RecordProject()
         {
             // Ask user if he wants to stop current recording in order to start a new recording
             StartRecordingForm startRecordingForm = new StartRecordingForm();

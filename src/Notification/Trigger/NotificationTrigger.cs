@@ -37,8 +37,8 @@ namespace KnowSEnsor.Notification.Trigger
             {
                 return false;
             }
-            DateTime time1 = DateTime.Now;
-            TimeSpan currentTime = new TimeSpan(time1.Hour, time1.Minute, time1.Second);
+            DateTime now = DateTime.Now;
+            TimeSpan currentTime = new TimeSpan(now.Hour, now.Minute, now.Second);
             if (currentTime < ClientSettingsManager.Instance.Settings.NotificationTimeFrom
                 || currentTime > ClientSettingsManager.Instance.Settings.NotificationTimeTo)
             {
