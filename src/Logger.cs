@@ -28,8 +28,8 @@ namespace KnowSEnsor
         /// </summary>
         public void log(Exception ex)
         {
-            Trace.WriteLine(DateTime.Now.ToString() + " " + class_name + "> " + ex.Message.ToString());
-            Console.WriteLine(class_name + "> " + ex.Message.ToString());
+            Trace.WriteLine(DateTime.Now.ToString() + " " + class_name + "> " + ex.Message);
+            Console.WriteLine(class_name + "> " + ex.Message);
             Trace.WriteLine(DateTime.Now.ToString() + " " + class_name + "> " + ex.StackTrace);
             Console.WriteLine(class_name + "> " + ex.StackTrace);
         }

@@ -849,9 +849,6 @@ namespace KnowSEnsor
 
         private void NewProjectItem_Click(Object sender, EventArgs e)
         {
-            System.Windows.Forms.MenuItem item = (System.Windows.Forms.MenuItem)sender;
-            ProjectData data = (ProjectData)item.Tag;
-
             NewProjectForm newForm = new NewProjectForm();
             newForm.ShowDialog();
         }

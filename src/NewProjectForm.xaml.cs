@@ -89,8 +89,7 @@ namespace KnowSEnsor
                 String R = Convert.ToString(colorDlg.Color.R, 16).ToUpper().PadLeft(2, '0');
                 String G = Convert.ToString(colorDlg.Color.G, 16).ToUpper().PadLeft(2, '0');
                 String B = Convert.ToString(colorDlg.Color.B, 16).ToUpper().PadLeft(2, '0');
-                String SelectedColor = "#" + R + G + B;
-                StringColor = SelectedColor;
+                StringColor = "#" + R + G + B;
                 setBtnColorFromString(StringColor);
             }
         }
@@ -101,7 +100,7 @@ namespace KnowSEnsor
         /// </summary>
         private void setBtnColorFromString(string strColor)
         {
-            btnColor.Background = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString(strColor));
+            btnColor.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(strColor));
         }
 
         private void textProject_TextChanged(object sender, TextChangedEventArgs e)

@@ -137,7 +137,7 @@ namespace KnowSEnsor.Notification.Checker
                 String url = ServerConfiguration.Instance.BasUrl + "KCNotifications";
 
                 //  Request notifications for today
-                System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(@url);
+                System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
                 webRequest.ContentType = "application/json";
                 webRequest.Method = "GET";
 
